@@ -453,14 +453,12 @@ namespace plugins
                 dest_infNFSe.nNFSe         = "";
                 dest_infNFSe.nDFSe         = "";
                 dest_infNFSe.xLocIncid     = envio.ComplementoLote.NomeMunicipioPrestador;
-                // The national code and the processing time are always taken from the first RPS,
-                // ListaRps[0], not from the current index i.
-                dest_infNFSe.xTribNac      = orig.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.ItemListaServico;
+                dest_infNFSe.xTribNac      = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.ItemListaServico;
                 dest_infNFSe.verAplic      = "1";
                 dest_infNFSe.ambGer        = TSAmbGeradorNFSe.Item1;
                 dest_infNFSe.tpEmis        = TSTipoEmissao.Item1;
                 dest_infNFSe.cStat         = TStat.Item100;
-                dest_infNFSe.dhProc        = orig.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-dd'T'HH:mm:ss") + dataFormatada;
+                dest_infNFSe.dhProc        = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-dd'T'HH:mm:ss") + dataFormatada;
 
                 TCEmitente dest_infNFSe_emit = new TCEmitente();
                 // Anything other than Cpf is treated as CNPJ. cTipoScPrestador follows this choice
@@ -901,14 +899,13 @@ namespace plugins
                 //--------------- Intermediario -----------------
                 if (orig_infDeclaracaoPrestacaoServico.Intermediario != null)
                 {
-                    // interm.end is never assigned here, so the address lines below require it to
-                    // have been created elsewhere.
                     dest.infDPS.interm                    = new TCInfoPessoa();
                     dest.infDPS.interm.Item               = orig_infDeclaracaoPrestacaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.Item;
                     dest.infDPS.interm.ItemElementName    = orig_infDeclaracaoPrestacaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cpf ? ItemChoiceType2.CPF : ItemChoiceType2.CNPJ;
                     dest.infDPS.interm.CAEPF              = null;
                     dest.infDPS.interm.IM                 = orig_infDeclaracaoPrestacaoServico.Intermediario.IdentificacaoIntermediario.InscricaoMunicipal;
                     dest.infDPS.interm.xNome              = orig_infDeclaracaoPrestacaoServico.Intermediario.RazaoSocial;
+                    dest.infDPS.interm.end                = new TCEndereco();
                     dest.infDPS.interm.end.xLgr         = null;
                     dest.infDPS.interm.end.nro          = null;
                     dest.infDPS.interm.end.xCpl         = null;
@@ -1512,8 +1509,8 @@ namespace plugins
 
         private void SalvaArquivoConsultaRps_ChaveDPS(string ID, string cnpj, nfsetipos.tcIdentificacaoRps rps)
         {
-            string nome_diretorio = @"lotes\" + cnpj;
-            string nome_arquivo = @"" + nome_diretorio + @"\" + rps.Numero + "." + rps.Serie + "." + rps.Tipo;
+            string nome_diretorio = Path.Combine("lotes", cnpj);
+            string nome_arquivo = Path.Combine(nome_diretorio, rps.Numero + "." + rps.Serie + "." + rps.Tipo);
 
             // Both the folder and the file path are checked, since either the CNPJ or the RPS
             // fields could contain path segments that leave the lotes folder.
@@ -1543,7 +1540,7 @@ namespace plugins
         /// </summary>
         private string SelecionaChaveDPS(nfsetipos.BeltaroConsultarNfseRpsEnvio envio)
         {
-            string nome_diretorio = @"lotes\" + envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item + @"\" + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo;
+            string nome_diretorio = Path.Combine("lotes", envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo);
 
             if (!CaminhoDentroDe("lotes", nome_diretorio) || !File.Exists(nome_diretorio))
             {
