@@ -19,7 +19,7 @@ namespace testes
             Environment.CurrentDirectory = pasta;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Environment.CurrentDirectory = pastaAnterior;
             Directory.Delete(pasta, true);
