@@ -162,13 +162,13 @@ namespace plugins
 
             // The control file is named "<CpfCnpj>.<Protocolo>" and is read only after its path is
             // confirmed to stay inside the controle folder.
-            if (CaminhoDentroDe("controle", @"controle\" + nomeArq) && File.Exists(@"controle\" + nomeArq))
+            if (CaminhoDentroDe("controle", Path.Combine("controle", nomeArq)) && File.Exists(Path.Combine("controle", nomeArq)))
             {
                 try
                 {
                     // Same line layout as in ObterDados: "numero|serie", access key, date, and
                     // optional note number.
-                    StreamReader arq = new StreamReader(@"controle\" + nomeArq);
+                    StreamReader arq = new StreamReader(Path.Combine("controle", nomeArq));
                     string linha = arq.ReadLine();
                     // A first line without a "|" leaves strArray with a single element, so
                     // strArray[1] throws, and the catch below turns that into an E99 reply.
@@ -214,11 +214,11 @@ namespace plugins
             string strDiretorio = "controle";
             Log.WriteLine("Diretorio Completo = " + strDiretorio + @"\" + nomeArq);
 
-            if (CaminhoDentroDe(strDiretorio, strDiretorio + @"\" + nomeArq) && File.Exists(strDiretorio + @"\" + nomeArq))
+            if (CaminhoDentroDe(strDiretorio, Path.Combine(strDiretorio, nomeArq)) && File.Exists(Path.Combine(strDiretorio, nomeArq)))
             {
                 try
                 {
-                    StreamReader arq = new StreamReader(strDiretorio + @"\" + nomeArq);
+                    StreamReader arq = new StreamReader(Path.Combine(strDiretorio, nomeArq));
                     string linha               = arq.ReadLine();
                     string[] strArray          = linha.Split('|');
                     string strChaveAcesso      = arq.ReadLine();
@@ -345,12 +345,12 @@ namespace plugins
         public static bool ObterDados(string chave, ref string numero, ref string serie, ref string chaveAcesso, ref string dataEmissao, ref string nNFSe)
         {
             Log.WriteLine("Procurando arquivo: controle\\" + chave);
-            if (CaminhoDentroDe("controle", "controle\\" + chave) && File.Exists("controle\\" + chave))
+            if (CaminhoDentroDe("controle", Path.Combine("controle", chave)) && File.Exists(Path.Combine("controle", chave)))
             {
                 Log.WriteLine("Encontrado arquivo: controle\\" + chave);
                 try
                 {
-                    StreamReader arq = new StreamReader("controle\\" + chave);
+                    StreamReader arq = new StreamReader(Path.Combine("controle", chave));
                     string linha = arq.ReadLine();
                     string[] strArray = linha.Split('|');
                     chaveAcesso  = arq.ReadLine();
