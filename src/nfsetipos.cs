@@ -252,14 +252,8 @@ namespace nfsetipos
     }
 
     [XmlType(Namespace = "http://www.abrasf.org.br/nfse.xsd")]
-    public partial class tcDest
+    public partial class tcDest : tcCpfCnpj
     {
-        [XmlElement("Cpf", typeof(string))]
-        [XmlElement("Cnpj", typeof(string))]
-        [XmlChoiceIdentifier("ItemElementName")]
-        public string Item;
-        [XmlIgnore()]
-        public ItemChoiceType ItemElementName;
         public string xNome;
         public tcEnd end;
         public string fone;
@@ -368,14 +362,8 @@ namespace nfsetipos
     }
 
     [XmlType(Namespace = "http://www.abrasf.org.br/nfse.xsd")]
-    public partial class tcFornec
+    public partial class tcFornec : tcCpfCnpj
     {
-        [XmlElement("Cpf", typeof(string))]
-        [XmlElement("Cnpj", typeof(string))]
-        [XmlChoiceIdentifier("ItemElementName")]
-        public string Item;
-        [XmlIgnore()]
-        public ItemChoiceType ItemElementName;
         public string xNome;
     }
 
