@@ -14,7 +14,7 @@ namespace example
         {
             IPluginSolucao plugin = new plugins.plugin_digifred_rtc();
             string operacao = args.Length > 0 ? args[0] : "";
-            string url = args.Length > 2 ? args[2] : "";
+            string urlOuChave = args.Length > 2 ? args[2] : "";
             string resposta = "";
             switch (operacao)
             {
@@ -25,23 +25,23 @@ namespace example
                     resposta += Environment.NewLine + producao + Environment.NewLine + homologacao;
                     break;
                 case "EnviarLoteRps":
-                    plugin.BeltaroEnviarLoteRps(Ler<BeltaroEnviarLoteRpsEnvio>(args[1]), url, null, ref resposta);
+                    plugin.BeltaroEnviarLoteRps(Ler<BeltaroEnviarLoteRpsEnvio>(args[1]), urlOuChave, null, ref resposta);
                     break;
                 case "EnviarLoteRpsSincrono":
-                    plugin.BeltaroEnviarLoteRpsSincrono(Ler<BeltaroEnviarLoteRpsEnvio>(args[1]), url, null, 1, 0, ref resposta);
+                    plugin.BeltaroEnviarLoteRpsSincrono(Ler<BeltaroEnviarLoteRpsEnvio>(args[1]), urlOuChave, null, 1, 0, ref resposta);
                     break;
                 case "ConsultarLoteRps":
-                    plugin.BeltaroConsultarLoteRps(Ler<BeltaroConsultarLoteRpsEnvio>(args[1]), url, null, ref resposta);
+                    plugin.BeltaroConsultarLoteRps(Ler<BeltaroConsultarLoteRpsEnvio>(args[1]), urlOuChave, null, ref resposta);
                     break;
                 case "ConsultarNfseRps":
-                    plugin.BeltaroConsultarNfseRps(Ler<BeltaroConsultarNfseRpsEnvio>(args[1]), url, null, ref resposta);
+                    plugin.BeltaroConsultarNfseRps(Ler<BeltaroConsultarNfseRpsEnvio>(args[1]), urlOuChave, null, ref resposta);
                     break;
                 case "ConsultarNfse":
-                    plugin.BeltaroConsultarNfse(Ler<BeltaroConsultarNfseEnvio>(args[1]), url, null, ref resposta);
+                    plugin.BeltaroConsultarNfse(Ler<BeltaroConsultarNfseEnvio>(args[1]), urlOuChave, null, ref resposta);
                     break;
                 case "CancelarNfse":
                     StringWriter evento = new StringWriter();
-                    new XmlSerializer(typeof(nfse_nacional_eventos_v1_02.TCEvento)).Serialize(evento, new plugins.plugin_digifred_rtc().ConverteCancelarEventoEnvio(Ler<BeltaroCancelarNfseEnvio>(args[1]), url));
+                    new XmlSerializer(typeof(nfse_nacional_eventos_v1_02.TCEvento)).Serialize(evento, new plugins.plugin_digifred_rtc().ConverteCancelarEventoEnvio(Ler<BeltaroCancelarNfseEnvio>(args[1]), urlOuChave));
                     resposta = evento.ToString();
                     break;
                 default:

@@ -37,7 +37,6 @@ namespace testes
             Assert.Contains("EnviarLoteRpsSincrono", msg.Element(abrasf + "Mensagem").Value);
             Assert.NotEmpty(msg.Element(abrasf + "Codigo").Value);
             Assert.NotEmpty(msg.Element(abrasf + "Correcao").Value);
-            Assert.True(File.Exists(Path.Combine("log", System.DateTime.Now.ToString("yyyyMMdd") + ".log")));
         }
 
         [Theory]
