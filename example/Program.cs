@@ -41,7 +41,7 @@ namespace example
                     break;
                 case "CancelarNfse":
                     StringWriter evento = new StringWriter();
-                    new XmlSerializer(typeof(nfse_nacional_eventos_v1_02.TCEvento)).Serialize(evento, new plugins.plugin_digifred_rtc().ConverteCancelarEventoEnvio(Ler<BeltaroCancelarNfseEnvio>(args[1]), urlOuChave));
+                    new XmlSerializer(typeof(nfse_nacional_eventos_v1_02.TCEvento)).Serialize(evento, ((plugins.plugin_digifred_rtc)plugin).ConverteCancelarEventoEnvio(Ler<BeltaroCancelarNfseEnvio>(args[1]), urlOuChave));
                     resposta = evento.ToString();
                     break;
                 default:
