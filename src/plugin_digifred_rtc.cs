@@ -1131,6 +1131,7 @@ namespace plugins
                     // shared IBSCBS != null guard ensures.
                     dest.infDPS.IBSCBS.dest = new TCRTCInfoDest();
                     dest.infDPS.IBSCBS.dest.Item = orig_infDeclaracaoPrestacaoServico.IBSCBS.dest.Item;
+                    dest.infDPS.IBSCBS.dest.ItemElementName = orig_infDeclaracaoPrestacaoServico.IBSCBS.dest.ItemElementName == nfsetipos.ItemChoiceType.Cpf ? ItemChoiceType2.CPF : ItemChoiceType2.CNPJ;
                     dest.infDPS.IBSCBS.dest.xNome = orig_infDeclaracaoPrestacaoServico.IBSCBS.dest.xNome;
                     if (orig_infDeclaracaoPrestacaoServico.IBSCBS.dest.end != null)
                     {
@@ -1213,6 +1214,7 @@ namespace plugins
                             // Every document must carry fornec, because it is read without a null
                             // check.
                             dest_item.fornec.Item = item.fornec.Item;
+                            dest_item.fornec.ItemElementName = item.fornec.ItemElementName == nfsetipos.ItemChoiceType.Cpf ? ItemChoiceType2.CPF : ItemChoiceType2.CNPJ;
                             dest_item.fornec.xNome = item.fornec.xNome;
 
                             dest_item.dtEmiDoc = item.dtEmiDoc;
@@ -1291,13 +1293,13 @@ namespace plugins
                         // 0.0065. Example: 1000.00 × 0.0065 = 6.50 for PIS. COFINS below uses 3.00
                         // / 100 = 0.03, giving 30.00.
                         decimal vPis = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * new Decimal(65, 0, 0, false, (byte)2) / new Decimal(100);
-                        dest.infDPS.valores.trib.tribFed.piscofins.vPis           = vPis.ToString("N2").Replace(",", ".");
+                        dest.infDPS.valores.trib.tribFed.piscofins.vPis           = vPis.ToString("F2").Replace(",", ".");
 
                         dest.infDPS.valores.trib.tribFed.piscofins.vBCPisCofins   = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString().Replace(",", ".");
 
                         dest.infDPS.valores.trib.tribFed.piscofins.pAliqCofins    = "3.00";
                         decimal vCofins = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * new Decimal(300, 0, 0, false, (byte)2) / new Decimal(100);
-                        dest.infDPS.valores.trib.tribFed.piscofins.vCofins = vCofins.ToString("N2").Replace(",", ".");
+                        dest.infDPS.valores.trib.tribFed.piscofins.vCofins = vCofins.ToString("F2").Replace(",", ".");
                     }
                     else
                     {

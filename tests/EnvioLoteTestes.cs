@@ -231,13 +231,14 @@ namespace testes
         }
 
         [Theory]
-        [InlineData("calculaPisCofins=sim\n", "6.50", "30.00")]
+        [InlineData("calculaPisCofins=sim\n", "312.33", "1441.50")]
         [InlineData("", "5.00", "20.00")]
         public void PisCofinsCalculadoSoPeloConfigurador(string configurador, string vPis, string vCofins)
         {
             Configurador(configurador);
             BeltaroEnviarLoteRpsEnvio envio = Lote(Rps("22", new DateTime(2026, 3, 10)));
             tcValoresDeclaracaoServico valores = Declaracao(envio).Servico.Valores;
+            valores.ValorServicos = 48050.00m;
             valores.ValorPis = 5.00m;
             valores.ValorPisSpecified = true;
             valores.ValorCofins = 20.00m;
@@ -249,7 +250,7 @@ namespace testes
             Assert.Equal(vPis, V(nfse, "piscofins", "vPis"));
             Assert.Equal(vCofins, V(nfse, "piscofins", "vCofins"));
             Assert.Equal("0.65", V(nfse, "piscofins", "pAliqPis"));
-            Assert.Equal("1000.00", V(nfse, "piscofins", "vBCPisCofins"));
+            Assert.Equal("48050.00", V(nfse, "piscofins", "vBCPisCofins"));
             Assert.Equal("06", V(nfse, "piscofins", "CST"));
             Assert.Equal("1", V(nfse, "piscofins", "tpRetPisCofins"));
         }
@@ -328,7 +329,7 @@ namespace testes
             {
                 finNFSe = "0", indFinal = "1", cIndOp = "100301", tpOper = "1", indDest = "1",
                 gRefNFSe = new tcGRefNFSe { refNFSe = new[] { "43149021212345678000199000000000012326011234567891" } },
-                dest = new tcDest { Item = "11222333000181", ItemElementName = ItemChoiceType.Cnpj, xNome = "Destinatario",
+                dest = new tcDest { Item = "39053344705", ItemElementName = ItemChoiceType.Cpf, xNome = "Destinatario",
                     end = new tcEnd { ItemElementName = tcEndChoice.tcEndExt, Item = new tcEndExt { cPais = "PT", cEndPost = "1000", xCidade = "Lisboa", xEstProvReg = "Lisboa" }, xLgr = "Rua C", nro = "5", xBairro = "Baixa" } },
                 imovel = new tcImovel { inscImobFisc = "IMB-1" },
                 valores = new tcValoresIBSCBS
@@ -336,7 +337,7 @@ namespace testes
                     gReeRepRes = new tcGReeRepRes { documentos = new[] { new tcDocumentos
                     {
                         ItemElementName = tcDocumentosChoiceType.DFeNacional, Item = new tcDFeNacional { tipoChaveDFe = "1", chaveDFe = "4314902" },
-                        fornec = new tcFornec { Item = "11222333000181", xNome = "Fornecedor" }, dtEmiDoc = "2026-03-01", dtCompDoc = "2026-03-01",
+                        fornec = new tcFornec { Item = "12345678909", ItemElementName = ItemChoiceType.Cpf, xNome = "Fornecedor" }, dtEmiDoc = "2026-03-01", dtCompDoc = "2026-03-01",
                         tpReeRepRes = "01", vlrReeRepRes = 12.5m,
                     } } },
                     trib = new tcTrib
@@ -368,9 +369,13 @@ namespace testes
             Assert.Equal("1", V(dps, "tpOper"));
             Assert.Equal("1", V(dps, "indDest"));
             Assert.Equal("43149021212345678000199000000000012326011234567891", V(dps, "gRefNFSe", "refNFSe"));
+            Assert.Equal("39053344705", V(dps, "dest", "CPF"));
+            Assert.Null(V(dps, "dest", "CNPJ"));
             Assert.Equal("Lisboa", V(dps, "dest", "end", "endExt", "xCidade"));
             Assert.Equal("IMB-1", V(dps, "imovel", "inscImobFisc"));
             Assert.Equal("1", V(dps, "documentos", "dFeNacional", "tipoChaveDFe"));
+            Assert.Equal("12345678909", V(dps, "documentos", "fornec", "CPF"));
+            Assert.Null(V(dps, "documentos", "fornec", "CNPJ"));
             Assert.Equal("01", V(dps, "documentos", "tpReeRepRes"));
             Assert.Equal("12.50", V(dps, "documentos", "vlrReeRepRes"));
             Assert.Equal("000", V(dps, "gIBSCBS", "CST"));
