@@ -22,10 +22,8 @@ namespace digifred
 
         private readonly HttpListener listener = new HttpListener();
         private readonly Random aleatorio = new Random();
-        private int ultimoProtocolo;
-        private int ultimaNfse;
 
-        /// <summary>The NFSe documents accepted so far, as received.</summary>
+        /// <summary>The NFSe documents accepted so far, as received; the count is the last protocol and NFS-e number.</summary>
         public readonly List<XmlDocument> Aceitos = new List<XmlDocument>();
 
         public ServicoDigifred(int porta)
@@ -107,13 +105,13 @@ namespace digifred
             DateTime agora = DateTime.Now;
             string documento = cnpj != "" ? cnpj : cpf;
             chave = Valor(nfse, ns, "//n:DPS/n:infDPS/n:cLocEmi").PadLeft(7, '0') + "1" + (cnpj != "" ? "2" : "1") +
-                    documento.PadLeft(14, '0') + (++ultimaNfse).ToString("D13") + agora.ToString("yyMM") +
+                    documento.PadLeft(14, '0') + Aceitos.Count.ToString("D13") + agora.ToString("yyMM") +
                     aleatorio.Next(0, 1000000000).ToString("D9");
             chave += DigitoVerificador(chave);
             return new XElement(abrasf + "GerarNfseResposta",
                 new XElement(abrasf + "NumeroLote", nDPS),
                 new XElement(abrasf + "DataRecebimento", agora.ToString("yyyy-MM-dd'T'HH:mm:ss")),
-                new XElement(abrasf + "Protocolo", (++ultimoProtocolo).ToString())).ToString(SaveOptions.DisableFormatting);
+                new XElement(abrasf + "Protocolo", Aceitos.Count.ToString())).ToString(SaveOptions.DisableFormatting);
         }
 
         private static string Valor(XmlDocument documento, XmlNamespaceManager ns, string caminho)
