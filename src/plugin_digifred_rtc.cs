@@ -164,11 +164,12 @@ namespace plugins
             // confirmed to stay inside the controle folder.
             if (CaminhoDentroDe("controle", Path.Combine("controle", nomeArq)) && File.Exists(Path.Combine("controle", nomeArq)))
             {
+                StreamReader arq = null;
                 try
                 {
                     // Same line layout as in ObterDados: "numero|serie", access key, date, and
                     // optional note number.
-                    StreamReader arq = new StreamReader(Path.Combine("controle", nomeArq));
+                    arq = new StreamReader(Path.Combine("controle", nomeArq));
                     string linha = arq.ReadLine();
                     // A first line without a "|" leaves strArray with a single element, so
                     // strArray[1] throws, and the catch below turns that into an E99 reply.
@@ -194,6 +195,11 @@ namespace plugins
                     Log.WriteLine("Erro BeltaroConsultarLoteRps" + e.Message);
                     resposta = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + e.Message + "</Mensagem></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                 }
+                finally
+                {
+                    if (arq != null)
+                        arq.Close();
+                }
             }
             else
             {
@@ -216,15 +222,15 @@ namespace plugins
 
             if (CaminhoDentroDe(strDiretorio, Path.Combine(strDiretorio, nomeArq)) && File.Exists(Path.Combine(strDiretorio, nomeArq)))
             {
+                StreamReader arq = null;
                 try
                 {
-                    StreamReader arq = new StreamReader(Path.Combine(strDiretorio, nomeArq));
+                    arq = new StreamReader(Path.Combine(strDiretorio, nomeArq));
                     string linha               = arq.ReadLine();
                     string[] strArray          = linha.Split('|');
                     string strChaveAcesso      = arq.ReadLine();
                     string strDataAut          = arq.ReadLine();
                     string strNfseDsNumero     = VerificaRetornanNFSe(arq, strChaveAcesso);
-                    arq.Close();
                     Log.WriteLine("Chave acesso = " + strChaveAcesso);
 
                     resposta = "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
@@ -244,6 +250,11 @@ namespace plugins
                 {
                     Log.WriteLine(e.Message);
                     resposta = "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + e.Message + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+                }
+                finally
+                {
+                    if (arq != null)
+                        arq.Close();
                 }
             }
             else
@@ -348,9 +359,10 @@ namespace plugins
             if (CaminhoDentroDe("controle", Path.Combine("controle", chave)) && File.Exists(Path.Combine("controle", chave)))
             {
                 Log.WriteLine("Encontrado arquivo: controle\\" + chave);
+                StreamReader arq = null;
                 try
                 {
-                    StreamReader arq = new StreamReader(Path.Combine("controle", chave));
+                    arq = new StreamReader(Path.Combine("controle", chave));
                     string linha = arq.ReadLine();
                     string[] strArray = linha.Split('|');
                     chaveAcesso  = arq.ReadLine();
@@ -364,6 +376,11 @@ namespace plugins
                 {
                     Log.WriteLine("Erro em 'ObterDados': " + e.Message);
                     return false;
+                }
+                finally
+                {
+                    if (arq != null)
+                        arq.Close();
                 }
             }
             return false;
