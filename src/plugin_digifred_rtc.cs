@@ -596,7 +596,7 @@ namespace plugins
                                 FormataDecimal(tcds.IBSCBS.gIBSCBS.gIBSMun.vIBSMun);
                             if (tcds.IBSCBS.gIBSCBS.gIBSMun.gDif != null)
                                 dest_infNFSe.IBSCBS.valores.mun.pRedAliqMun =
-                                    FormataDecimal(tcds.IBSCBS.gIBSCBS.gIBSMun.gDif.vDif);
+                                    FormataDecimal(tcds.IBSCBS.gIBSCBS.gIBSMun.gDif.pDif);
                         }
                         if (tcds.IBSCBS.gIBSCBS.gCBS != null)
                         {
@@ -607,7 +607,7 @@ namespace plugins
                                 FormataDecimal(tcds.IBSCBS.gIBSCBS.gCBS.vCBS);
                             if (tcds.IBSCBS.gIBSCBS.gCBS.gDif != null)
                                 dest_infNFSe.IBSCBS.valores.fed.pRedAliqCBS =
-                                    FormataDecimal(tcds.IBSCBS.gIBSCBS.gCBS.gDif.vDif);
+                                    FormataDecimal(tcds.IBSCBS.gIBSCBS.gCBS.gDif.pDif);
                         }
                     }
                 }
@@ -682,10 +682,6 @@ namespace plugins
             string dataFormatada = "zzz";
             dataFormatada = dataSaida.ToString(dataFormatada);
 
-            // Only the whole-hour part of the local offset is used. A half-hour offset loses its
-            // minutes.
-            int UTC = DateTimeOffset.Now.Offset.Hours;
-
             for (int i = 0; i < orig.LoteRps.QuantidadeRps; i++)
             {
                 tcInfRps orig_rps              = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps;
@@ -715,10 +711,7 @@ namespace plugins
                 dest.infDPS.verAplic  = "1";
                 dest.infDPS.serie     = orig_rps.IdentificacaoRps.Serie;
                 dest.infDPS.nDPS      = orig_rps.IdentificacaoRps.Numero;
-                // The competence date is shifted by the offset hours before the date is taken.
-                // With an offset of −3, a competence at 00:00 turns into 21:00 on the previous
-                // day, so the previous calendar date is sent.
-                dest.infDPS.dCompet   = orig_infDeclaracaoPrestacaoServico.Competencia.AddHours(UTC).ToString("yyyy-MM-dd");
+                dest.infDPS.dCompet   = orig_infDeclaracaoPrestacaoServico.Competencia.ToString("yyyy-MM-dd");
                 dest.infDPS.tpEmit    = TSEmitenteDPS.Item1;
                 dest.infDPS.cLocEmi   = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.CodigoMunicipio.ToString();
 
@@ -1369,6 +1362,7 @@ namespace plugins
             switch (uf.ToUpper())
             {
                 case "AC": return TSUF.AC;
+                case "AL": return TSUF.AL;
                 case "AM": return TSUF.AM;
                 case "AP": return TSUF.AP;
                 case "BA": return TSUF.BA;
@@ -1406,6 +1400,7 @@ namespace plugins
             switch (tsUf)
             {
                 case TSUF.AC:  return "AC";
+                case TSUF.AL:  return "AL";
                 case TSUF.AM:  return "AM";
                 case TSUF.AP:  return "AP";
                 case TSUF.BA:  return "BA";
@@ -1456,7 +1451,7 @@ namespace plugins
 
             // This sets the allowed protocols and the validation callback for the whole process,
             // not only for this request.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback += ValidaCertificado;
 
             try

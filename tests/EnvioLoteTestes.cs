@@ -194,6 +194,34 @@ namespace testes
             Assert.True(File.Exists(Path.Combine("lotes", CNPJ, "18.A1.1")));
         }
 
+        [Fact]
+        public void CompetenciaFicaNoDiaComFusoNegativo()
+        {
+            string fusoAnterior = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/Sao_Paulo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                XElement nfse = EnviarNfse(Lote(Rps("27", new DateTime(2026, 3, 10))));
+
+                Assert.Equal("2026-03-10", V(nfse, "infDPS", "dCompet"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", fusoAnterior);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void PrestadorDeAlagoasVaiComUfAL()
+        {
+            BeltaroEnviarLoteRpsEnvio envio = Lote(Rps("28", new DateTime(2026, 3, 10)));
+            envio.ComplementoLote.DadosPrestador.Endereco.Uf = "AL";
+
+            Assert.Equal("AL", V(EnviarNfse(envio), "emit", "enderNac", "UF"));
+        }
+
         [Theory]
         [InlineData(1, "950.00", "2")]
         [InlineData(2, "1000.00", "1")]
@@ -321,7 +349,7 @@ namespace testes
                 {
                     vBC = 950m,
                     gIBSUF = new tcGIBSUF { pIBSUF = 0.1m, vIBSUF = 0.95m, gDif = dif },
-                    gIBSMun = new tcGIBSMun { pIBSMun = 0.05m, vIBSMun = 0.48m },
+                    gIBSMun = new tcGIBSMun { pIBSMun = 0.05m, vIBSMun = 0.48m, gDif = dif },
                     gCBS = new tcGCBS { pCBS = 0.9m, vCBS = 8.55m, gDif = dif },
                 },
             } } } };
@@ -363,7 +391,8 @@ namespace testes
             Assert.Equal("950.00", V(nota, "valores", "vBC"));
             Assert.Equal("0.10", V(nota, "uf", "pIBSUF"));
             Assert.Equal("20.00", V(nota, "uf", "pRedAliqUF"));
-            Assert.Equal("1.50", V(nota, "fed", "pRedAliqCBS"));
+            Assert.Equal("20.00", V(nota, "mun", "pRedAliqMun"));
+            Assert.Equal("20.00", V(nota, "fed", "pRedAliqCBS"));
             XElement dps = nfse.Descendants(NFSE + "infDPS").Single().Element(NFSE + "IBSCBS");
             Assert.Equal("1", V(dps, "indFinal"));
             Assert.Equal("1", V(dps, "tpOper"));
