@@ -50,7 +50,7 @@ namespace plugins
         {
             Log.WriteLine("plugin_digifred_rtc BeltaroEnviarLoteRps " + VERSAO);
 
-            TCNFSe sendPost = ConverteEnviarLotePpsEnvio_NFSe(envio, envio.EnviarLoteRpsEnvio);
+            TCNFSe sendPost = ConverteEnviarLoteRpsEnvio_NFSe(envio, envio.EnviarLoteRpsEnvio);
             Stream str = new MemoryStream(500 * 1024);
             XmlSerializer xmlSerializerNfseEnvio = new XmlSerializer(typeof(TCNFSe));
             xmlSerializerNfseEnvio.Serialize(str, sendPost);
@@ -80,13 +80,13 @@ namespace plugins
             xmlEnvio = xml.OuterXml;
             Log.WriteLine("ENVIO assinado\r\n" + xmlEnvio);
 
-            proxy_digifred_rtc.NfseService digifred_sem_assinatura_Rest = new proxy_digifred_rtc.NfseService();
-            digifred_sem_assinatura_Rest.Url = url;
+            proxy_digifred_rtc.NfseService digifred_sem_assinatura = new proxy_digifred_rtc.NfseService();
+            digifred_sem_assinatura.Url = url;
 
             // The client certificate is attached only for URLs that start with lowercase "https".
             // A null certificate on an https URL reaches Add unchecked.
             if (url.StartsWith("https"))
-                digifred_sem_assinatura_Rest.ClientCertificates.Add(certificado);
+                digifred_sem_assinatura.ClientCertificates.Add(certificado);
 
             // This turns off the "Expect: 100-continue" handshake for every request in the
             // process, not only this one.
@@ -94,7 +94,7 @@ namespace plugins
             Log.WriteLine("GerarNfse");
             string chave;
             // The key returned through chave is not used by this method.
-            string retornoGeral = digifred_sem_assinatura_Rest.GerarNfse(xmlEnvio, out chave);
+            string retornoGeral = digifred_sem_assinatura.GerarNfse(xmlEnvio, out chave);
             Log.WriteLine("GerarNfse OK");
             Log.WriteLine("RESPOSTA\r\n" + retornoGeral);
 
@@ -449,9 +449,9 @@ namespace plugins
         /// the fields that depend on the RPS come from the last RPS. A batch with QuantidadeRps of
         /// 0 returns an NFSe with no infNFSe content set.
         /// </summary>
-        private TCNFSe ConverteEnviarLotePpsEnvio_NFSe(nfsetipos.BeltaroEnviarLoteRpsEnvio envio, nfsetipos.EnviarLoteRpsEnvio orig)
+        private TCNFSe ConverteEnviarLoteRpsEnvio_NFSe(nfsetipos.BeltaroEnviarLoteRpsEnvio envio, nfsetipos.EnviarLoteRpsEnvio orig)
         {
-            Log.WriteLine("inicio ConverteEnviarLotePpsEnvio_NFSe");
+            Log.WriteLine("inicio ConverteEnviarLoteRpsEnvio_NFSe");
             TCNFSe dest           = new TCNFSe();
             TCInfNFSe dest_infNFSe = new TCInfNFSe();
 
@@ -619,7 +619,7 @@ namespace plugins
             }
 
             dest.infNFSe = dest_infNFSe;
-            Log.WriteLine("Fim ConverteEnviarLotePpsEnvio_NFSe 2 retornando return...");
+            Log.WriteLine("Fim ConverteEnviarLoteRpsEnvio_NFSe 2 retornando return...");
             return dest;
         }
 
@@ -849,12 +849,12 @@ namespace plugins
                 dest.infDPS.toma          = new TCInfoPessoa();
                 dest.infDPS.toma.Item     = orig_infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj.Item;
                 dest.infDPS.toma.ItemElementName  = orig_infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cpf ? ItemChoiceType2.CPF : ItemChoiceType2.CNPJ;
-                string CaEpFTomador = FunGenericas.BuscaCampoComplementoRps(envio, "CAEPF_Tomador", orig_rps.IdentificacaoRps.Numero, orig_rps.IdentificacaoRps.Serie, orig_rps.IdentificacaoRps.Tipo);
+                string CAEPF_Tomador = FunGenericas.BuscaCampoComplementoRps(envio, "CAEPF_Tomador", orig_rps.IdentificacaoRps.Numero, orig_rps.IdentificacaoRps.Serie, orig_rps.IdentificacaoRps.Tipo);
                 // The CAEPF is set only when a non-empty value is found. Otherwise the element is
                 // left out.
-                if (string.IsNullOrEmpty(CaEpFTomador)) CaEpFTomador  = FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "CAEPF_Tomador").Trim().ToUpper();
-                if (!string.IsNullOrEmpty(CaEpFTomador))
-                    dest.infDPS.toma.CAEPF = CaEpFTomador;
+                if (string.IsNullOrEmpty(CAEPF_Tomador)) CAEPF_Tomador  = FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "CAEPF_Tomador").Trim().ToUpper();
+                if (!string.IsNullOrEmpty(CAEPF_Tomador))
+                    dest.infDPS.toma.CAEPF = CAEPF_Tomador;
                 dest.infDPS.toma.IM       = orig_infDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.InscricaoMunicipal;
                 dest.infDPS.toma.xNome    = orig_infDeclaracaoPrestacaoServico.Tomador.RazaoSocial;
                 dest.infDPS.toma.email    = orig_infDeclaracaoPrestacaoServico.Tomador.Contato.Email;
@@ -1490,9 +1490,9 @@ namespace plugins
                 // the caller as ordinary text. Other failures return "".
                 if (ex.Response != null)
                 {
-                    using (HttpWebResponse réponse = (HttpWebResponse)ex.Response)
+                    using (HttpWebResponse resposta = (HttpWebResponse)ex.Response)
                     {
-                        using (StreamReader reader = new StreamReader(réponse.GetResponseStream()))
+                        using (StreamReader reader = new StreamReader(resposta.GetResponseStream()))
                         {
                             result = reader.ReadToEnd();
                         }
@@ -1554,18 +1554,18 @@ namespace plugins
         /// </summary>
         private string SelecionaChaveDPS(nfsetipos.BeltaroConsultarNfseRpsEnvio envio)
         {
-            string nome_diretorio = Path.Combine("lotes", envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo);
+            string nome_arquivo = Path.Combine("lotes", envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "." + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo);
 
-            if (!CaminhoDentroDe("lotes", nome_diretorio) || !File.Exists(nome_diretorio))
+            if (!CaminhoDentroDe("lotes", nome_arquivo) || !File.Exists(nome_arquivo))
             {
-                Log.WriteLine("ERRO: arquivo \"" + nome_diretorio + "\" contendo a chave do DPS não encontrado");
+                Log.WriteLine("ERRO: arquivo \"" + nome_arquivo + "\" contendo a chave do DPS não encontrado");
                 return "";
             }
 
-            StreamReader arq        = new StreamReader(@"" + nome_diretorio);
-            string bodyComp         = arq.ReadLine();
+            StreamReader arq        = new StreamReader(@"" + nome_arquivo);
+            string chaveDPS         = arq.ReadLine();
             arq.Close();
-            return bodyComp;
+            return chaveDPS;
         }
 
         /// <summary>
