@@ -399,12 +399,9 @@ namespace plugins
 
             dest.versao = "1.00";
 
-            DateTime dataSaida = DateTime.Now;
-
             // The "zzz" format gives the local UTC offset, for example "-03:00", which is appended
             // to times that are formatted without an offset.
-            string dataFormatada = "zzz";
-            dataFormatada = dataSaida.ToString(dataFormatada);
+            string dataFormatada = DateTime.Now.ToString("zzz");
 
             dest_infEvento.ambGer  = nfse_nacional_eventos_v1_02.TSAmbGeradorEvt.Item1;
             dest_infEvento.verAplic = "1";
@@ -458,11 +455,8 @@ namespace plugins
             for (int i = 0; i < orig.LoteRps.QuantidadeRps; i++)
             {
                 dest.versao = "1.01";
-                string cTipoScPrestador = "1"; //CPF
 
-                DateTime dataSaida = DateTime.Now;
-                string dataFormatada = "zzz";
-                dataFormatada = dataSaida.ToString(dataFormatada);
+                string dataFormatada = DateTime.Now.ToString("zzz");
                 tcInfDeclaracaoPrestacaoServico orig_infDeclaracaoPrestacaoServico = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
                 dest_infNFSe.xLocEmi       = envio.ComplementoLote.NomeMunicipioPrestador;
                 dest_infNFSe.cLocIncid     = envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio.ToString();
@@ -478,10 +472,8 @@ namespace plugins
                 dest_infNFSe.dhProc        = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-dd'T'HH:mm:ss") + dataFormatada;
 
                 TCEmitente dest_infNFSe_emit = new TCEmitente();
-                // Anything other than Cpf is treated as CNPJ. cTipoScPrestador follows this choice
-                // but is not used later in this method.
+                // Anything other than Cpf is treated as CNPJ.
                 dest_infNFSe_emit.ItemElementName = orig_infDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName == nfsetipos.ItemChoiceType.Cpf ? ItemChoiceType.CPF : ItemChoiceType.CNPJ;
-                if (dest_infNFSe_emit.ItemElementName == ItemChoiceType.CNPJ) cTipoScPrestador = "2"; //CNPJ
                 // The issuer document comes from the batch header, while the document type comes
                 // from the current RPS's provider. The two are assumed to describe the same party.
                 dest_infNFSe_emit.Item              = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
@@ -677,10 +669,7 @@ namespace plugins
 
             dest.versao           = "1.01";
 
-            DateTime dataSaida = DateTime.Now;
-
-            string dataFormatada = "zzz";
-            dataFormatada = dataSaida.ToString(dataFormatada);
+            string dataFormatada = DateTime.Now.ToString("zzz");
 
             for (int i = 0; i < orig.LoteRps.QuantidadeRps; i++)
             {
@@ -765,8 +754,6 @@ namespace plugins
                     dest.infDPS.prest.fone               = envio.ComplementoLote.DadosPrestador.Contato.Telefone;
                     dest.infDPS.prest.end                = new TCEndereco();
                     dest.infDPS.prest.end                = null;
-                    TCEnderNac EnderNac                  = new TCEnderNac();
-                    EnderNac = null;
                 }
                 else
                 {
@@ -788,9 +775,6 @@ namespace plugins
                     EnderNac.CEP                         = envio.ComplementoLote.DadosPrestador.Endereco.Cep;
                     dest.infDPS.prest.end.Item           = EnderNac;
                 }
-                TCEnderExt eExterno                  = new TCEnderExt();
-                eExterno                             = null;
-
                 dest.infDPS.prest.regTrib            = new TCRegTrib();
                 // regApTribSN is serialized only when the flag below sets Specified, which happens
                 // when TmpSimples is 3. Otherwise the value from the configurator is assigned but
@@ -1270,8 +1254,7 @@ namespace plugins
                         || orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorCofins > 0)
                 {
                     dest.infDPS.valores.trib.tribFed.piscofins             = new TCTribOutrosPisCofins();
-                    string TmpOrig_CST = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.CST;
-                    switch (TmpOrig_CST)
+                    switch (orig_infDeclaracaoPrestacaoServico.Servico.CST)
                     {
                         case "00": dest.infDPS.valores.trib.tribFed.piscofins.CST = TSTipoCST.Item00; break;
                         case "01": dest.infDPS.valores.trib.tribFed.piscofins.CST = TSTipoCST.Item01; break;
@@ -1345,9 +1328,7 @@ namespace plugins
                 }
                 else
                 {
-                    TSTipoIndTotTrib tipoDefault              = TSTipoIndTotTrib.Item0;
-                    tipoDefault                               = TSTipoIndTotTrib.Item0;
-                    dest.infDPS.valores.trib.totTrib.Item     = tipoDefault;
+                    dest.infDPS.valores.trib.totTrib.Item     = TSTipoIndTotTrib.Item0;
                 }
             }
             return dest;
@@ -1542,8 +1523,7 @@ namespace plugins
             StreamWriter sw;
 
             // Any existing file for the same RPS is overwritten.
-            nome_diretorio = nome_arquivo;
-            sw = new StreamWriter(nome_diretorio);
+            sw = new StreamWriter(nome_arquivo);
             sw.WriteLine(ID);
             sw.Close();
         }
@@ -1562,7 +1542,7 @@ namespace plugins
                 return "";
             }
 
-            StreamReader arq        = new StreamReader(@"" + nome_arquivo);
+            StreamReader arq        = new StreamReader(nome_arquivo);
             string chaveDPS         = arq.ReadLine();
             arq.Close();
             return chaveDPS;
