@@ -1076,8 +1076,8 @@ namespace plugins
                     outrosPisCofins.tpRetPisCofins = TSTipoRetPISCofins.Item1;
                 }
 
-                // The PIS/COFINS object is attached even when empty. The block at 1086 replaces it
-                // whenever either value is positive.
+                // The PIS/COFINS object is attached even when empty. The PIS/COFINS block after
+                // IBSCBS replaces it whenever either value is positive.
                 tribFed.piscofins = outrosPisCofins;
                 dest.infDPS.valores.trib.tribFed = tribFed;
 
@@ -1282,16 +1282,15 @@ namespace plugins
                         dest.infDPS.valores.trib.tribFed.piscofins.vBCPisCofins   = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString().Replace(",", ".");
 
                         dest.infDPS.valores.trib.tribFed.piscofins.pAliqPis       = "0.65";
-                        // new Decimal(65, 0, 0, false, 2) is 0.65, and dividing by 100 gives
-                        // 0.0065. Example: 1000.00 × 0.0065 = 6.50 for PIS. COFINS below uses 3.00
-                        // / 100 = 0.03, giving 30.00.
-                        decimal vPis = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * new Decimal(65, 0, 0, false, (byte)2) / new Decimal(100);
+                        // 0.65 divided by 100 gives 0.0065. Example: 1000.00 × 0.0065 = 6.50 for PIS.
+                        // COFINS below uses 3.00 / 100 = 0.03, giving 30.00.
+                        decimal vPis = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * 0.65m / 100m;
                         dest.infDPS.valores.trib.tribFed.piscofins.vPis           = vPis.ToString("F2").Replace(",", ".");
 
                         dest.infDPS.valores.trib.tribFed.piscofins.vBCPisCofins   = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString().Replace(",", ".");
 
                         dest.infDPS.valores.trib.tribFed.piscofins.pAliqCofins    = "3.00";
-                        decimal vCofins = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * new Decimal(300, 0, 0, false, (byte)2) / new Decimal(100);
+                        decimal vCofins = orig_infDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos * 3.00m / 100m;
                         dest.infDPS.valores.trib.tribFed.piscofins.vCofins = vCofins.ToString("F2").Replace(",", ".");
                     }
                     else
