@@ -42,7 +42,7 @@ namespace testes
             return XElement.Parse(resposta);
         }
 
-        private static string V(XElement raiz, string nome)
+        private static string Valor(XElement raiz, string nome)
         {
             return raiz.Descendants(ABRASF + nome).FirstOrDefault()?.Value;
         }
@@ -57,10 +57,10 @@ namespace testes
             XElement resposta = ConsultarLoteRps("900");
 
             Assert.Equal("4", resposta.Element(ABRASF + "Situacao").Value);
-            Assert.Equal(numero, V(resposta, "Numero"));
-            Assert.Equal(CHAVE, V(resposta, "CodigoVerificacao"));
-            Assert.Equal("2026-03-10", V(resposta, "DataEmissao"));
-            Assert.Equal("A1", V(resposta, "Serie"));
+            Assert.Equal(numero, Valor(resposta, "Numero"));
+            Assert.Equal(CHAVE, Valor(resposta, "CodigoVerificacao"));
+            Assert.Equal("2026-03-10", Valor(resposta, "DataEmissao"));
+            Assert.Equal("A1", Valor(resposta, "Serie"));
         }
 
         [Fact]
@@ -103,9 +103,9 @@ namespace testes
             } }, "", null, ref resposta);
 
             XElement raiz = XElement.Parse(resposta);
-            Assert.Equal("55", V(raiz, "Numero"));
-            Assert.Equal(CHAVE, V(raiz, "CodigoVerificacao"));
-            Assert.Equal("A1", V(raiz, "Serie"));
+            Assert.Equal("55", Valor(raiz, "Numero"));
+            Assert.Equal(CHAVE, Valor(raiz, "CodigoVerificacao"));
+            Assert.Equal("A1", Valor(raiz, "Serie"));
         }
 
         [Fact]
@@ -116,10 +116,10 @@ namespace testes
             XElement achada = ConsultarNfse("202600000000123");
             XElement faltando = ConsultarNfse("124");
 
-            Assert.Equal("123", V(achada, "Numero"));
-            Assert.Equal(CHAVE, V(achada, "CodigoVerificacao"));
+            Assert.Equal("123", Valor(achada, "Numero"));
+            Assert.Equal(CHAVE, Valor(achada, "CodigoVerificacao"));
             Assert.Equal("15", achada.Descendants(ABRASF + "Numero").ElementAt(1).Value);
-            Assert.Null(V(faltando, "Numero"));
+            Assert.Null(Valor(faltando, "Numero"));
             Assert.Contains(CNPJ + ".124", faltando.Descendants(ABRASF + "Mensagem").Single().Value);
         }
     }

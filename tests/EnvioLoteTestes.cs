@@ -116,7 +116,7 @@ namespace testes
         }
 
         /// <summary>Text of the element reached by the names below the first element of that name.</summary>
-        private static string V(XElement raiz, params string[] nomes)
+        private static string Valor(XElement raiz, params string[] nomes)
         {
             XElement e = raiz.Descendants(NFSE + nomes[0]).First();
             foreach (string nome in nomes.Skip(1))
@@ -136,8 +136,8 @@ namespace testes
             Assert.True(File.Exists(Path.Combine("lotes", CNPJ, "15.A1.1")));
             XElement nfse = XElement.Parse(servico.Aceitos.Single().OuterXml);
             Assert.Equal(NFSE + "NFSe", nfse.Name);
-            Assert.Equal(CNPJ, V(nfse, "emit", "CNPJ"));
-            Assert.Equal("15", V(nfse, "infDPS", "nDPS"));
+            Assert.Equal(CNPJ, Valor(nfse, "emit", "CNPJ"));
+            Assert.Equal("15", Valor(nfse, "infDPS", "nDPS"));
         }
 
         [Fact]
@@ -187,9 +187,9 @@ namespace testes
 
             XElement nfse = EnviarNfse(Lote(Rps("17", new DateTime(2026, 3, 10)), segundo));
 
-            Assert.Equal("140101", V(nfse, "infNFSe", "xTribNac"));
-            Assert.StartsWith("2026-04-02T00:00:00", V(nfse, "infNFSe", "dhProc"));
-            Assert.Equal("18", V(nfse, "infDPS", "nDPS"));
+            Assert.Equal("140101", Valor(nfse, "infNFSe", "xTribNac"));
+            Assert.StartsWith("2026-04-02T00:00:00", Valor(nfse, "infNFSe", "dhProc"));
+            Assert.Equal("18", Valor(nfse, "infDPS", "nDPS"));
             Assert.True(File.Exists(Path.Combine("lotes", CNPJ, "17.A1.1")));
             Assert.True(File.Exists(Path.Combine("lotes", CNPJ, "18.A1.1")));
         }
@@ -204,7 +204,7 @@ namespace testes
             {
                 XElement nfse = EnviarNfse(Lote(Rps("27", new DateTime(2026, 3, 10))));
 
-                Assert.Equal("2026-03-10", V(nfse, "infDPS", "dCompet"));
+                Assert.Equal("2026-03-10", Valor(nfse, "infDPS", "dCompet"));
             }
             finally
             {
@@ -219,7 +219,7 @@ namespace testes
             BeltaroEnviarLoteRpsEnvio envio = Lote(Rps("28", new DateTime(2026, 3, 10)));
             envio.ComplementoLote.DadosPrestador.Endereco.Uf = "AL";
 
-            Assert.Equal("AL", V(EnviarNfse(envio), "emit", "enderNac", "UF"));
+            Assert.Equal("AL", Valor(EnviarNfse(envio), "emit", "enderNac", "UF"));
         }
 
         [Theory]
@@ -232,8 +232,8 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal(vLiq, V(nfse, "infNFSe", "valores", "vLiq"));
-            Assert.Equal(tpRetISSQN, V(nfse, "tribMun", "tpRetISSQN"));
+            Assert.Equal(vLiq, Valor(nfse, "infNFSe", "valores", "vLiq"));
+            Assert.Equal(tpRetISSQN, Valor(nfse, "tribMun", "tpRetISSQN"));
         }
 
         [Theory]
@@ -251,11 +251,11 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal(opSimpNac, V(nfse, "regTrib", "opSimpNac"));
-            Assert.Equal(regEspTrib, V(nfse, "regTrib", "regEspTrib"));
-            Assert.Equal(regApTribSN, V(nfse, "regTrib", "regApTribSN"));
+            Assert.Equal(opSimpNac, Valor(nfse, "regTrib", "opSimpNac"));
+            Assert.Equal(regEspTrib, Valor(nfse, "regTrib", "regEspTrib"));
+            Assert.Equal(regApTribSN, Valor(nfse, "regTrib", "regApTribSN"));
             Assert.NotNull(nfse.Descendants(NFSE + "totTrib").Single().Element(NFSE + totTrib));
-            Assert.Equal(pAliq, V(nfse, "tribMun", "pAliq"));
+            Assert.Equal(pAliq, Valor(nfse, "tribMun", "pAliq"));
         }
 
         [Theory]
@@ -275,12 +275,12 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal(vPis, V(nfse, "piscofins", "vPis"));
-            Assert.Equal(vCofins, V(nfse, "piscofins", "vCofins"));
-            Assert.Equal("0.65", V(nfse, "piscofins", "pAliqPis"));
-            Assert.Equal("48050.00", V(nfse, "piscofins", "vBCPisCofins"));
-            Assert.Equal("06", V(nfse, "piscofins", "CST"));
-            Assert.Equal("1", V(nfse, "piscofins", "tpRetPisCofins"));
+            Assert.Equal(vPis, Valor(nfse, "piscofins", "vPis"));
+            Assert.Equal(vCofins, Valor(nfse, "piscofins", "vCofins"));
+            Assert.Equal("0.65", Valor(nfse, "piscofins", "pAliqPis"));
+            Assert.Equal("48050.00", Valor(nfse, "piscofins", "vBCPisCofins"));
+            Assert.Equal("06", Valor(nfse, "piscofins", "CST"));
+            Assert.Equal("1", Valor(nfse, "piscofins", "tpRetPisCofins"));
         }
 
         [Fact]
@@ -294,12 +294,12 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal("12345678909", V(nfse, "toma", "NIF"));
-            Assert.Null(V(nfse, "toma", "CPF"));
-            Assert.Equal("351", V(nfse, "toma", "end", "endExt", "cPais"));
-            Assert.Equal("Sintra", V(nfse, "toma", "end", "endExt", "xCidade"));
-            Assert.Equal("LISBOA", V(nfse, "toma", "end", "endExt", "xEstProvReg"));
-            Assert.Equal("EXTERIOR", V(nfse, "toma", "end", "endExt", "cEndPost"));
+            Assert.Equal("12345678909", Valor(nfse, "toma", "NIF"));
+            Assert.Null(Valor(nfse, "toma", "CPF"));
+            Assert.Equal("351", Valor(nfse, "toma", "end", "endExt", "cPais"));
+            Assert.Equal("Sintra", Valor(nfse, "toma", "end", "endExt", "xCidade"));
+            Assert.Equal("LISBOA", Valor(nfse, "toma", "end", "endExt", "xEstProvReg"));
+            Assert.Equal("EXTERIOR", Valor(nfse, "toma", "end", "endExt", "cEndPost"));
         }
 
         [Theory]
@@ -315,9 +315,9 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal(chave, V(nfse, "subst", "chSubstda"));
-            Assert.Equal(cMotivo, V(nfse, "subst", "cMotivo"));
-            Assert.Equal("VALOR DO SERVICO INFORMADO ERRADO", V(nfse, "subst", "xMotivo"));
+            Assert.Equal(chave, Valor(nfse, "subst", "chSubstda"));
+            Assert.Equal(cMotivo, Valor(nfse, "subst", "cMotivo"));
+            Assert.Equal("VALOR DO SERVICO INFORMADO ERRADO", Valor(nfse, "subst", "xMotivo"));
         }
 
         [Fact]
@@ -332,9 +332,9 @@ namespace testes
 
             XElement nfse = EnviarNfse(envio);
 
-            Assert.Equal("98765432000155", V(nfse, "interm", "CNPJ"));
-            Assert.Equal("77", V(nfse, "interm", "IM"));
-            Assert.Equal("Intermediario SA", V(nfse, "interm", "xNome"));
+            Assert.Equal("98765432000155", Valor(nfse, "interm", "CNPJ"));
+            Assert.Equal("77", Valor(nfse, "interm", "IM"));
+            Assert.Equal("Intermediario SA", Valor(nfse, "interm", "xNome"));
         }
 
         [Fact]
@@ -384,31 +384,31 @@ namespace testes
             XElement nfse = EnviarNfse(envio);
 
             XElement nota = nfse.Element(NFSE + "infNFSe").Element(NFSE + "IBSCBS");
-            Assert.Equal("950.00", V(nota, "totCIBS", "vTotNF"));
-            Assert.Equal("1.43", V(nota, "gIBS", "vIBSTot"));
-            Assert.Equal("0.95", V(nota, "gIBSUFTot", "vIBSUF"));
-            Assert.Equal("8.55", V(nota, "totCIBS", "gCBS", "vCBS"));
-            Assert.Equal("950.00", V(nota, "valores", "vBC"));
-            Assert.Equal("0.10", V(nota, "uf", "pIBSUF"));
-            Assert.Equal("20.00", V(nota, "uf", "pRedAliqUF"));
-            Assert.Equal("20.00", V(nota, "mun", "pRedAliqMun"));
-            Assert.Equal("20.00", V(nota, "fed", "pRedAliqCBS"));
+            Assert.Equal("950.00", Valor(nota, "totCIBS", "vTotNF"));
+            Assert.Equal("1.43", Valor(nota, "gIBS", "vIBSTot"));
+            Assert.Equal("0.95", Valor(nota, "gIBSUFTot", "vIBSUF"));
+            Assert.Equal("8.55", Valor(nota, "totCIBS", "gCBS", "vCBS"));
+            Assert.Equal("950.00", Valor(nota, "valores", "vBC"));
+            Assert.Equal("0.10", Valor(nota, "uf", "pIBSUF"));
+            Assert.Equal("20.00", Valor(nota, "uf", "pRedAliqUF"));
+            Assert.Equal("20.00", Valor(nota, "mun", "pRedAliqMun"));
+            Assert.Equal("20.00", Valor(nota, "fed", "pRedAliqCBS"));
             XElement dps = nfse.Descendants(NFSE + "infDPS").Single().Element(NFSE + "IBSCBS");
-            Assert.Equal("1", V(dps, "indFinal"));
-            Assert.Equal("1", V(dps, "tpOper"));
-            Assert.Equal("1", V(dps, "indDest"));
-            Assert.Equal("43149021212345678000199000000000012326011234567891", V(dps, "gRefNFSe", "refNFSe"));
-            Assert.Equal("39053344705", V(dps, "dest", "CPF"));
-            Assert.Null(V(dps, "dest", "CNPJ"));
-            Assert.Equal("Lisboa", V(dps, "dest", "end", "endExt", "xCidade"));
-            Assert.Equal("IMB-1", V(dps, "imovel", "inscImobFisc"));
-            Assert.Equal("1", V(dps, "documentos", "dFeNacional", "tipoChaveDFe"));
-            Assert.Equal("12345678909", V(dps, "documentos", "fornec", "CPF"));
-            Assert.Null(V(dps, "documentos", "fornec", "CNPJ"));
-            Assert.Equal("01", V(dps, "documentos", "tpReeRepRes"));
-            Assert.Equal("12.50", V(dps, "documentos", "vlrReeRepRes"));
-            Assert.Equal("000", V(dps, "gIBSCBS", "CST"));
-            Assert.Equal("10.00", V(dps, "gIBSCBS", "gDif", "pDifUF"));
+            Assert.Equal("1", Valor(dps, "indFinal"));
+            Assert.Equal("1", Valor(dps, "tpOper"));
+            Assert.Equal("1", Valor(dps, "indDest"));
+            Assert.Equal("43149021212345678000199000000000012326011234567891", Valor(dps, "gRefNFSe", "refNFSe"));
+            Assert.Equal("39053344705", Valor(dps, "dest", "CPF"));
+            Assert.Null(Valor(dps, "dest", "CNPJ"));
+            Assert.Equal("Lisboa", Valor(dps, "dest", "end", "endExt", "xCidade"));
+            Assert.Equal("IMB-1", Valor(dps, "imovel", "inscImobFisc"));
+            Assert.Equal("1", Valor(dps, "documentos", "dFeNacional", "tipoChaveDFe"));
+            Assert.Equal("12345678909", Valor(dps, "documentos", "fornec", "CPF"));
+            Assert.Null(Valor(dps, "documentos", "fornec", "CNPJ"));
+            Assert.Equal("01", Valor(dps, "documentos", "tpReeRepRes"));
+            Assert.Equal("12.50", Valor(dps, "documentos", "vlrReeRepRes"));
+            Assert.Equal("000", Valor(dps, "gIBSCBS", "CST"));
+            Assert.Equal("10.00", Valor(dps, "gIBSCBS", "gDif", "pDifUF"));
         }
     }
 }
